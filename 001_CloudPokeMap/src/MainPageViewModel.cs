@@ -55,7 +55,7 @@ namespace CloudPokeMap
         /// </summary>
         public async Task GetRssFeed()
         {
-            var rssUri = "https://9db.jp/pokemongo/rss";
+            var rssUri = Environment.GetEnvironmentVariable("RSS_URL") ?? "https://9db.jp/pokemongo/rss";
 
             //Parse our Xml into something usable
             var xml = await GetXml(rssUri);

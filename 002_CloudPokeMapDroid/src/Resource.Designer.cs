@@ -6,6 +6,25 @@ namespace CloudPokeMap.Droid {
 		static Resource() {
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
+		
+		public partial class Layout
+		{
+			
+			// aapt resource value: 0x7F0B0001
+			public const int Tabbar = 2131427329;
+			
+			// aapt resource value: 0x7F0B0002
+			public const int Toolbar = 2131427330;
+			
+			static Layout()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout()
+			{
+			}
+		}
 	}
 }
 #pragma warning restore 1591
