@@ -20,8 +20,8 @@ namespace CloudPokeMap.Tests
     {
         readonly List<object> received = new List<object>();
 
-        public void OnReceiveValue(Java.Lang.Object value) => received.Add(value.ToArray<Android.Net.Uri>().Single().ToString());
-        public void Invoke(string origin, bool allow, bool retain) => received.Add((origin, allow, retain));
+        void IValueCallback.OnReceiveValue(Java.Lang.Object value) => received.Add(value.ToArray<Android.Net.Uri>().Single().ToString());
+        void GeolocationPermissions.ICallback.Invoke(string origin, bool allow, bool retain) => received.Add((origin, allow, retain));
 
         static string DownloadFolder => Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).Path;
 
