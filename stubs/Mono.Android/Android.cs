@@ -152,8 +152,10 @@ namespace Android.Content
     {
         public const string DownloadService = "download";
 
-        /// <summary>The app's manifest, shipped beside the app's assembly.</summary>
-        internal static XElement Manifest => XElement.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
+        static XElement manifest;
+
+        /// <summary>The app's manifest, shipped beside the app's assembly, read once.</summary>
+        internal static XElement Manifest => manifest ??= XElement.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
 
         public string PackageName => (string)Manifest.Attribute("package");
         public PackageManager PackageManager => new PackageManager();
