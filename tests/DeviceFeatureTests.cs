@@ -20,7 +20,7 @@ namespace CloudPokeMap.Tests
     {
         readonly List<object> received = new List<object>();
 
-        void IValueCallback.OnReceiveValue(Java.Lang.Object value) => received.Add(value.ToArray<Android.Net.Uri>().Single().ToString());
+        void IValueCallback.OnReceiveValue(Java.Lang.Object value) => received.Add(value?.ToArray<Android.Net.Uri>().Single().ToString());
         void GeolocationPermissions.ICallback.Invoke(string origin, bool allow, bool retain) => received.Add((origin, allow, retain));
 
         static string DownloadFolder => Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).Path;
@@ -107,12 +107,13 @@ namespace CloudPokeMap.Tests
             Assert.Equal((Intent.ActionGetContent, "image/*"), (picker.Action, picker.Type));
             Assert.Equal(Android.Provider.MediaStore.ActionImageCapture, ((Intent)((Android.OS.IParcelable[])picker.Extras[Intent.ExtraInitialIntents]).Single()).Action);
 
-            activity.PerformActivityResult(1, Result.Ok, null);
-            Assert.Empty(received);
+            activity.PerformActivityResult(1, Result.Canceled, null);
+            Assert.Equal(new object[] { null }, received);
+            Web.WebChromeClient.OnShowFileChooser(Web, this, null);
             var picked = new Intent { Data = Android.Net.Uri.Parse("content://media/images/7") };
             activity.PerformActivityResult(1, Result.Ok, picked);
             activity.PerformActivityResult(1, Result.Ok, picked);
-            Assert.Equal(new object[] { "content://media/images/7" }, received);
+            Assert.Equal(new object[] { null, "content://media/images/7" }, received);
         }
 
         [Fact]

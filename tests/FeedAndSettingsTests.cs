@@ -28,8 +28,10 @@ namespace CloudPokeMap.Tests
             Assert.Equal("https://mapsite.example/img/news1.png", first.Thumbnail);
             Assert.Equal(new DateTimeOffset(2026, 12, 13, 10, 5, 0, TimeSpan.Zero).LocalDateTime.ToString("M/d H:mm"), first.Created);
 
-            Screen.FindByName<SfPullToRefresh>("pullToRefresh").Pull();
-            Until(() => Items.Count == 4);
+            var pullToRefresh = Screen.FindByName<SfPullToRefresh>("pullToRefresh");
+            pullToRefresh.Pull();
+            Until(() => !pullToRefresh.IsRefreshing);
+            Assert.Equal(2, Items.Count);
 
             Screen.FindByName<SfListView>("listView").Tap(Items[1]);
             Assert.Equal("https://mapsite.example/pokemongo/news/2", Web.Url);

@@ -270,14 +270,13 @@ namespace CloudPokeMap
             tabView.SelectedIndex = 0;
         }
 
-        private void pullToRefresh_Refreshing(object sender, EventArgs e)
+        private async void pullToRefresh_Refreshing(object sender, EventArgs e)
         {
-            // Update is called synchronously between these two lines, so the spinner is cleared as
-            // soon as Update returns; pulling before the feed tab has been visited finds no view
-            // model.
+            // The spinner stays until Update has finished; pulling before the feed tab has been
+            // visited finds no view model.
             pullToRefresh.IsRefreshing = true;
             var viewModel = BindingContext as MainPageViewModel;
-            viewModel.Update();
+            await viewModel.Update();
             pullToRefresh.IsRefreshing = false;
         }
     }

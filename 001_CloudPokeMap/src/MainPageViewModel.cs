@@ -24,8 +24,7 @@ namespace CloudPokeMap
     }
 
     /// <summary>
-    /// Items only ever grows; each refresh appends to the same collection so bound lists see the
-    /// additions.
+    /// Each refresh refills the same collection so bound lists see the changes.
     /// </summary>
     internal class MainPageViewModel
     {
@@ -51,7 +50,7 @@ namespace CloudPokeMap
         }
 
         /// <summary>
-        /// Appends without clearing, so calling it twice lists every entry twice.
+        /// Replaces the listed entries once the feed has been fetched and parsed.
         /// </summary>
         public async Task GetRssFeed()
         {
@@ -60,6 +59,7 @@ namespace CloudPokeMap
             //Parse our Xml into something usable
             var xml = await GetXml(rssUri);
             var xElement = XElement.Parse(xml);
+            Items.Clear();
 
             //Parse with Linq to objects and store in our Rss object
             foreach (var descendant in xElement.Element("channel").Elements("item"))

@@ -88,11 +88,12 @@ namespace CloudPokeMap.Droid
         {
             Dictionary<string, string> mpTags = ((MainPage)Xamarin.Forms.Application.Current.MainPage).dicTags;
 
+            // The tags are read here, on the bridge thread that also runs setGameTags;
             // EvaluateJavascript has to run on the WebView's UI thread.
+            var json = JsonConvert.SerializeObject(mpTags).Replace("\\", "\\\\").Replace("'", "\\'");
             webView.Post(() =>
             {
                 // jsにタグを返す
-                var json = JsonConvert.SerializeObject(mpTags).Replace("\\", "\\\\").Replace("'", "\\'");
                 webView.EvaluateJavascript("javascript:Settings.onResult('" + json + "','getGameTags');", null);
             });
         }

@@ -82,9 +82,9 @@ namespace CloudPokeMap.Droid
         {
             if (requestCode == FILECHOOSER_RESULTCODE)
             {
-                // The callback is only invoked when the chooser returned data. It is cleared
-                // afterwards so one callback never receives two results.
-                if (null == data || null == mUploadMessage)
+                // The callback gets the picked file, or null when the chooser was dismissed. It is
+                // cleared afterwards so one callback never receives two results.
+                if (null == mUploadMessage)
                 {
                     return;
                 }

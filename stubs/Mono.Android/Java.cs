@@ -15,7 +15,7 @@ namespace Java.Lang
         Object(object value) { this.value = value; }
 
         public static implicit operator Object(string value) => new Object(value);
-        public static implicit operator Object(Object[] value) => new Object(value);
+        public static implicit operator Object(Object[] value) => value == null ? null : new Object(value);
 
         public T[] ToArray<T>() => (T[])value;
 
