@@ -86,8 +86,8 @@ namespace CloudPokeMap.Droid
 
 
             // コンテキストメニュー用のファイルに関する処理
-            var HitType = Control.GetHitTestResult();
-            if (HitType.Type == Android.Webkit.HitTestResult.ImageType || HitType.Type == Android.Webkit.HitTestResult.SrcImageAnchorType)
+            var hitTestResult = Control.GetHitTestResult();
+            if (hitTestResult.Type == Android.Webkit.HitTestResult.ImageType || hitTestResult.Type == Android.Webkit.HitTestResult.SrcImageAnchorType)
             {
                 var item = menu.Add(0, 0, 0, "Download (画像を保存)");
                 item.SetOnMenuItemClickListener(this);
@@ -149,9 +149,9 @@ namespace CloudPokeMap.Droid
 
         private string GetMimeTypeFromFileName(string fileName)
         {
-            var mineMap = MimeTypeMap.Singleton;
+            var mimeTypeMap = MimeTypeMap.Singleton;
             var extension = MimeTypeMap.GetFileExtensionFromUrl(fileName);
-            return mineMap.GetMimeTypeFromExtension(extension);
+            return mimeTypeMap.GetMimeTypeFromExtension(extension);
         }
 
         private void downloadFileFromBase64(string base64String)
@@ -172,7 +172,7 @@ namespace CloudPokeMap.Droid
                 // For "data:image/png;base64,..." this matches "/png;". Trimming the first and
                 // last character leaves "png".
                 Pattern pattern = Pattern.Compile("\\/([^;]+);", RegexOptions.UnicodeCase | RegexOptions.Dotall | RegexOptions.Multiline);
-                var format = parsePatternMather(pattern, base64String);
+                var format = parsePatternMatcher(pattern, base64String);
                 // If the pattern found nothing, format is empty and Substring throws. The catch
                 // below turns that into the failure toast.
                 var formatValue = format.Substring(1, format.Length - 2);
@@ -210,7 +210,7 @@ namespace CloudPokeMap.Droid
             // The lookbehind keeps everything after "base64,", and DOTALL lets the match run
             // across line breaks in the data.
             Pattern pattern = Pattern.Compile("((?<=base64,).*\\s*)", RegexOptions.Dotall | RegexOptions.Multiline);
-            return parsePatternMather(pattern, base64);
+            return parsePatternMatcher(pattern, base64);
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace CloudPokeMap.Droid
         /// <param name="pattern">Pattern->Compile()で生成した検索条件</param>
         /// <param name="input">処理対象の文字列</param>
         /// <returns></returns>
-        private string parsePatternMather(Pattern pattern, string input)
+        private string parsePatternMatcher(Pattern pattern, string input)
         {
             try
             {
@@ -313,7 +313,7 @@ namespace CloudPokeMap.Droid
             // The camera capture intent is added as an extra entry in the chooser, next to the
             // image picker.
             fileChooserIntent.PutExtra(Intent.ExtraInitialIntents, intentArray.ToArray());
-            ((Activity)activity).StartActivityForResult(Intent.CreateChooser(fileChooserIntent, "Choose image"), 1);
+            activity.StartActivityForResult(Intent.CreateChooser(fileChooserIntent, "Choose image"), MainActivity.FileChooserRequestCode);
             // Returning true tells the WebView that the result will come through filePathCallback.
             return true;
         }

@@ -29,8 +29,8 @@ namespace CloudPokeMap.Droid
     public class MainActivity : FormsAppCompatActivity
     {
         App _app;
-        // Must match the request code 1 passed by CustomWebChromeClient.StartActivityForResult.
-        static int FILECHOOSER_RESULTCODE = 1;
+        // The request code by which CustomWebChromeClient starts the file chooser.
+        internal const int FileChooserRequestCode = 1;
         const int RequestLocationId = 0;
         readonly string[] PermissionsLocation =
         {
@@ -80,7 +80,7 @@ namespace CloudPokeMap.Droid
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
-            if (requestCode == FILECHOOSER_RESULTCODE)
+            if (requestCode == FileChooserRequestCode)
             {
                 // The callback gets the picked file, or null when the chooser was dismissed. It is
                 // cleared afterwards so one callback never receives two results.
