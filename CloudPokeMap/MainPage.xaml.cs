@@ -54,7 +54,7 @@ namespace CloudPokeMap
                 var tags = await OneSignal.Default.GetTags();
                 TagsReceived(tags) ;
             }
-            catch (NullReferenceException e) { };
+            catch (NullReferenceException) { }
         }
 
         protected override bool OnBackButtonPressed()
@@ -101,14 +101,14 @@ namespace CloudPokeMap
                 var url = e.Url.ToLower();
                 // pclVersion is read once, from the first map page; it stays null or empty until
                 // then, so every later navigation retries.
-                if (url.StartsWith($"{baseUrl}pokemongo/map") || url.StartsWith(($"{baseUrl}pokego/map")))
+                if (url.StartsWith($"{baseUrl}pokemongo/map") || url.StartsWith($"{baseUrl}pokego/map"))
                 {
                     Device.BeginInvokeOnMainThread(async () =>
                     {
                         pclVersion = await mapView.EvaluateJavaScriptAsync("pclVersion");
                         // A non-numeric result falls back to "1", which stops further reads; only
                         // "10" switches the start tab to the feed.
-                        if (!int.TryParse(pclVersion, out var i))
+                        if (!int.TryParse(pclVersion, out _))
                             pclVersion = "1";
                         else if (pclVersion == "10")
                             tabView.SelectedIndex = 1;
